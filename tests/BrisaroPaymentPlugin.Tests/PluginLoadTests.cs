@@ -1,27 +1,10 @@
-using System;
-using System.IO;
 using FrontHost;
-using ValtaRo;
-using ValtaRo.Properties;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrisaroPaymentPlugin.Tests
 {
-	public class PluginLoadTests : IDisposable
+	public class PluginLoadTests : HostTest
 	{
-		readonly StringWriter log = new StringWriter();
-		readonly TextWriter oldError = Console.Error;
-
-		public PluginLoadTests()
-		{
-			Settings.Default["BrisaroIp"] = "127.0.0.1";
-			Console.SetError(TextWriter.Synchronized(log));
-		}
-
-		public void Dispose() => Console.SetError(oldError);
-
 		[Fact]
 		public void RegistersPaymentSystemButtonAndSessionClosingUntilDisposed()
 		{
@@ -47,7 +30,7 @@ namespace BrisaroPaymentPlugin.Tests
 			using (new ValtaRo.BrisaroPaymentPlugin())
 			using (new ValtaRo.BrisaroPaymentPlugin())
 			{
-				Assert.Contains("Can't register brisaro payment system", log.ToString());
+				Assert.Contains("Can't register brisaro payment system", Log.ToString());
 				Assert.Single(host.Integration.Buttons);
 				Assert.Single(host.Notifications.CafeSessionClosing);
 			}
