@@ -97,8 +97,7 @@ namespace BrisaroTerminal
 			var un = BitConverter.ToInt64(request, 4);
 			lock (operations)
 			{
-				var known = operations.TryGetValue(un, out var operation);
-				if (!known && request.Length > 12)
+				if (!operations.TryGetValue(un, out var operation) && request.Length > 12)
 				{
 					operation = new Operation
 					{
@@ -140,10 +139,10 @@ namespace BrisaroTerminal
 				switch (operation.Type)
 				{
 					case Pay:
-						code = Approve(operation, "ОПЛАТА");
+						code = Approve(operation);
 						break;
 					case Cancel when operation.Sum <= paid - cancelled:
-						code = Approve(operation, "ОТМЕНА");
+						code = Approve(operation);
 						break;
 					case Cancel:
 						Print(Notification, $"Отмена на {Amount(operation.Sum)} отклонена: оплат в открытой смене на {Amount(paid - cancelled)}");
@@ -155,7 +154,7 @@ namespace BrisaroTerminal
 							+ $"ОТМЕНЫ: {batch.Count(o => o.Type == Cancel)} НА {Amount(cancelled)}\n"
 							+ $"ИТОГО: {Amount(paid - cancelled)}");
 						Print(CheckList, "РЕЕСТР ОПЕРАЦИЙ\n" + string.Concat(batch.Select(o =>
-							$"{o.Reference:D12} {(o.Type == Pay ? "ОПЛАТА" : "ОТМЕНА")} {Amount(o.Sum)} {Masked}\n")) + $"ВСЕГО: {batch.Count}");
+							$"{o.Reference:D12} {Title(o)} {Amount(o.Sum)} {Masked}\n")) + $"ВСЕГО: {batch.Count}");
 						batch.Clear();
 						code = Success;
 						break;
@@ -170,11 +169,11 @@ namespace BrisaroTerminal
 			}
 		}
 
-		byte Approve(Operation operation, string title)
+		byte Approve(Operation operation)
 		{
 			operation.Reference = ++lastReference;
 			batch.Add(operation);
-			var slip = $"BRISARO\n{title}\nСУММА: {Amount(operation.Sum)} {operation.Currency}\nКАРТА: {Masked}\nRRN: {operation.Reference:D12}\nОДОБРЕНО\n";
+			var slip = $"BRISARO\n{Title(operation)}\nСУММА: {Amount(operation.Sum)} {operation.Currency}\nКАРТА: {Masked}\nRRN: {operation.Reference:D12}\nОДОБРЕНО\n";
 			Print(ClientCopy, slip + "КОПИЯ КЛИЕНТА");
 			Print(BankCopy, slip + "КОПИЯ БАНКА");
 			return Success;
@@ -209,6 +208,8 @@ namespace BrisaroTerminal
 			if (stream.ReadByte() != EndOfTransmission)
 				throw new IOException("the print server did not confirm");
 		}
+
+		static string Title(Operation operation) => operation.Type == Pay ? "ОПЛАТА" : "ОТМЕНА";
 
 		string Masked => pan.Length <= 4 ? pan : new string('*', pan.Length - 4) + pan.Substring(pan.Length - 4);
 
