@@ -151,7 +151,7 @@ namespace ValtaRo.Helpers
                 Resto.Front.Api.PluginContext.Log.InfoFormat("Waiting PrintServer...");
                 DateLastClient = DateTime.Now;
 
-                var timeToDelay = _typeOperation == 0xF0
+                var timeToDelay = _typeOperation == BrisaroPaymentProcessor.TypeCheckResult
                     ? Settings.Default.ReportTimeOutBeforeStopPrintServer
                     : Settings.Default.PayTimeOutBeforeStopPrintServer;
                 while (CountCurrentClients > 0 || DateLastClient.AddSeconds(timeToDelay) > DateTime.Now)

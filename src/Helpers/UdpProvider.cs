@@ -116,7 +116,7 @@ namespace ValtaRo.Helpers
                     Status = posResponse.GetStatus()
                 };
 
-                if (typeOperation == 0x00 || typeOperation == 0x04)
+                if (typeOperation == BrisaroPaymentProcessor.TypePay || typeOperation == BrisaroPaymentProcessor.TypeCancel)
                 {
                     if (!string.IsNullOrEmpty(posResponse.BankResponse))
                     {

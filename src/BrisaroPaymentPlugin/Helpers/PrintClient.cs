@@ -43,7 +43,7 @@ namespace ValtaRo.Helpers
 				};
 				if (i > 1)
 				{
-					printDocument.Buffer += encoding.GetString(trimBytes, 1, trimBytes[i - 1] != 0x04 ? i - 1 : i - 2);
+					printDocument.Buffer += encoding.GetString(trimBytes, 1, trimBytes[i - 1] != PrintDocument.EndOfTransmission ? i - 1 : i - 2);
 				}
 
 				if (Properties.Settings.Default.WriteByteLog)
@@ -53,7 +53,7 @@ namespace ValtaRo.Helpers
 
 				timerRead.Stop();
 				
-				client.GetStream().WriteByte(0x04);
+				client.GetStream().WriteByte(PrintDocument.EndOfTransmission);
 				client.GetStream().Flush();
 
 				if (Settings.Default.WriteByteLog)
@@ -69,7 +69,7 @@ namespace ValtaRo.Helpers
 				while ((i = client.GetStream().Read(bytes, 0, bytes.Length)) > 0)
 				{
 					var trimBytes2 = bytes.TrimTailingZeros();
-					printDocument.Buffer += encoding.GetString(trimBytes2, 0, trimBytes2[i - 1] != 0x04 ? i : i - 1);
+					printDocument.Buffer += encoding.GetString(trimBytes2, 0, trimBytes2[i - 1] != PrintDocument.EndOfTransmission ? i : i - 1);
 					if (Settings.Default.WriteByteLog)
 					{
 						Resto.Front.Api.PluginContext.Log.Info($"ID = {Id} buffer(2) {i} = {BitConverter.ToString(trimBytes2).Replace("-", "")}");
@@ -81,15 +81,15 @@ namespace ValtaRo.Helpers
 					Resto.Front.Api.PluginContext.Log.Info($"ID = {Id} (2) PrintClient.ReadClient after .GetStream().Read to document {timerRead.ElapsedMilliseconds}");
 				}
 
-				client.GetStream().WriteByte(0x04);
+				client.GetStream().WriteByte(PrintDocument.EndOfTransmission);
 				client.GetStream().Flush();
 
-				if (Properties.Settings.Default.EnablePrintPeriodReport != true && printDocument.Type == 0x34)
+				if (Properties.Settings.Default.EnablePrintPeriodReport != true && printDocument.Type == PrintDocument.PeriodReport)
 				{
 					return;
 				}
 
-				if (Properties.Settings.Default.EnablePrintBillList != true && printDocument.Type == 0x35)
+				if (Properties.Settings.Default.EnablePrintBillList != true && printDocument.Type == PrintDocument.CheckList)
 				{
 					return;
 				}

@@ -48,15 +48,15 @@ namespace ValtaRo.Models
 		{
 			switch (Type)
 			{
-				case 0:
+				case BrisaroPaymentProcessor.TypePay:
 					return "pay";
-				case 1:
+				case BrisaroPaymentProcessor.TypeRefund:
 					return "refund";
-				case 4:
+				case BrisaroPaymentProcessor.TypeCancel:
 					return "cancel";
-				case 0xF0:
+				case BrisaroPaymentProcessor.TypeCheckResult:
 					return "check result";
-				case 0xF1:
+				case BrisaroPaymentProcessor.TypeRequestId:
 					return "request ID";
 				default:
 					return "unknown";
