@@ -99,8 +99,7 @@ namespace ValtaRo
 				{
 					var timerElapsed = System.Diagnostics.Stopwatch.StartNew();
 
-					PrintServer server;
-					server = new PrintServer(Properties.Settings.Default.BrisaroPrintServerPort, type, printer);
+					var server = new PrintServer(Properties.Settings.Default.BrisaroPrintServerPort, type, printer);
 					result = _udpProvider.CommitOperation(type, transactionId, sum, userData);
 					server.StopListen();
 

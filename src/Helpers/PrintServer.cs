@@ -33,8 +33,7 @@ namespace ValtaRo.Helpers
                 _printer = printer;
                 CountCurrentClients = 0;
                 _typeOperation = typeOperation;
-                var localAddr = IPAddress.Any;
-                Listener = new TcpListener(localAddr, port);
+                Listener = new TcpListener(IPAddress.Any, port);
                 Listener.Start();
                 _threadServer = new Thread(StartListen) { IsBackground = true };
                 _threadServer.Start();

@@ -65,9 +65,8 @@ namespace ValtaRo.Helpers
                         ? Convert.ToInt32(Decimal.Round(sum))
                         : Convert.ToInt32(Math.Round(Math.Pow(10, Settings.Default.BrisaroSumRound) * (double)sum))));
                 var currency = BitConverter.GetBytes(Settings.Default.BrisaroCurrency);
-                var operationType = typeOperation;
                 var userDataBytes = Encoding.ASCII.GetBytes(userData).Take(100);
-                var message = guid.Add(operationType).Concat(sumByte).Concat(currency).Concat(userDataBytes).ToArray();
+                var message = guid.Add(typeOperation).Concat(sumByte).Concat(currency).Concat(userDataBytes).ToArray();
 
                 var sourceMessage = message;
 
