@@ -13,10 +13,10 @@ namespace ValtaRo.Extensions
 
         public static T[] Add<T>(this T[] array, T newValue)
         {
-            var lenint = array.Length + 1;
-            var result = new T[lenint];
+            var newLength = array.Length + 1;
+            var result = new T[newLength];
             Array.Copy(array, 0, result, 0, array.Length);
-            result[lenint - 1] = newValue;
+            result[newLength - 1] = newValue;
             return result;
         }
     }

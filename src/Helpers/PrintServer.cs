@@ -79,18 +79,18 @@ namespace ValtaRo.Helpers
                             XElement xml = new XElement("doc");
                             var reader = new System.IO.StringReader(document.Buffer);
                             var line = reader.ReadLine();
-                            var s = new System.Collections.Generic.List<string>();
+                            var lines = new System.Collections.Generic.List<string>();
                             while (line != null)
                             {
                                 line = RemoveTroublesomeCharacters(line);
                                 xml.Add(new XElement("left", line));
-                                s.Add(line);
+                                lines.Add(line);
                                 line = reader.ReadLine();
                             }
 
                             if (Settings.Default.WriteCheckLog)
                             {
-                                Resto.Front.Api.PluginContext.Log.Info(document.TypeToString() + "\n" + new string('-',50) + "\n" + string.Join("\n",s) + "\n" + new string('-', 50));
+                                Resto.Front.Api.PluginContext.Log.Info(document.TypeToString() + "\n" + new string('-',50) + "\n" + string.Join("\n",lines) + "\n" + new string('-', 50));
                             }
 
                             var slip = new ReceiptSlip {Doc = xml};
